@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using NyARToolkitCSUtils.NET;
 using jp.nyatla.nyartoolkit.cs.core;
 using NyARToolkitCSUtils;
 using Microsoft.DirectX.Direct3D;
