@@ -27,12 +27,23 @@ namespace SimpleLiteDirect3d.Tests
             Environment.SetEnvironmentVariable("CAMERA_FRAMES", string.Join(":", names.Select(n => Path.Combine(TestDir, "../../data", n))));
         }
 
-        public static SimpleLiteD3d Start(params string[] frames)
+        /// <summary>
+        /// Initialises the program with the camera playing the frames, starts the capture and
+        /// waits until a frame shows a square.
+        /// </summary>
+        public static SimpleLiteD3d StartUntilFound(params string[] frames)
         {
             UseFrames(frames);
             SimpleLiteD3d app = new SimpleLiteD3d();
             app.InitializeApplication(new Form1(), new CaptureDeviceList()[0]);
+            app.StartCap();
+            WaitFor(() => Found(app));
             return app;
+        }
+
+        public static bool Found(SimpleLiteD3d app)
+        {
+            return (bool)Field(app, "_is_marker_enable");
         }
 
         public static object Field(object o, string name)

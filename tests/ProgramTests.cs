@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.DirectX;
@@ -43,17 +42,10 @@ namespace SimpleLiteDirect3d.Tests
             return ((NyARSingleDetectMarker)Harness.Field(app, "_ar")).getConfidence();
         }
 
-        static bool Found(SimpleLiteD3d app)
-        {
-            return (bool)Harness.Field(app, "_is_marker_enable");
-        }
-
         [Fact]
         public void MarkerIsFoundAndItsCornersProjectOntoTheFrame()
         {
-            SimpleLiteD3d app = Harness.Start("frame-marker-1.png");
-            app.StartCap();
-            Harness.WaitFor(() => Found(app));
+            SimpleLiteD3d app = Harness.StartUntilFound("frame-marker-1.png");
             app.StopCap();
             Assert.True(Confidence(app) > 0.4);
             Device device = (Device)Harness.Field(app, "_device");
@@ -72,11 +64,9 @@ namespace SimpleLiteDirect3d.Tests
         [Fact]
         public void EmptyFrameFindsNothingAndTheLastPoseStays()
         {
-            SimpleLiteD3d app = Harness.Start("frame-marker-1.png", "frame-empty.png");
-            app.StartCap();
-            Harness.WaitFor(() => Found(app));
+            SimpleLiteD3d app = Harness.StartUntilFound("frame-marker-1.png", "frame-empty.png");
             Matrix seen = Pose(app);
-            Harness.WaitFor(() => !Found(app));
+            Harness.WaitFor(() => !Harness.Found(app));
             app.StopCap();
             Assert.Equal(seen, Pose(app));
             app.Dispose();
@@ -85,9 +75,7 @@ namespace SimpleLiteDirect3d.Tests
         [Fact]
         public void OtherPatternIsASquareWithLowConfidence()
         {
-            SimpleLiteD3d app = Harness.Start("frame-other-pattern.png");
-            app.StartCap();
-            Harness.WaitFor(() => Found(app));
+            SimpleLiteD3d app = Harness.StartUntilFound("frame-other-pattern.png");
             app.StopCap();
             Assert.InRange(Confidence(app), 0, 0.4);
             app.Dispose();
@@ -98,10 +86,8 @@ namespace SimpleLiteDirect3d.Tests
     {
         static SimpleLiteD3d StartWithMarker()
         {
-            SimpleLiteD3d app = Harness.Start("frame-marker-1.png");
+            SimpleLiteD3d app = Harness.StartUntilFound("frame-marker-1.png");
             Assert.True(app.ADCInitialize());
-            app.StartCap();
-            Harness.WaitFor(() => (bool)Harness.Field(app, "_is_marker_enable"));
             return app;
         }
 
