@@ -207,6 +207,10 @@ namespace jp.nyatla.nyartoolkit.cs.detector
         private double _confidence;
         // 見つけた四角形の頂点(マーカーの左上、右上、右下、左下の順)
         private double[] _vertex;
+        // 毎フレーム使い回す作業領域
+        private byte[] _grey = new byte[0];
+        private bool[] _seen;
+        private int[] _stack;
 
         public NyARSingleDetectMarker(NyARParam i_param, NyARCode i_code, double i_marker_width, int i_input_raster_type, int i_option)
         {
@@ -236,7 +240,13 @@ namespace jp.nyatla.nyartoolkit.cs.detector
         public bool detectMarkerLite(DsBGRX32Raster i_raster, int i_threshold)
         {
             int w = i_raster.Width, h = i_raster.Height;
-            byte[] grey = new byte[w * h];
+            if (this._grey.Length != w * h)
+            {
+                this._grey = new byte[w * h];
+                this._seen = new bool[w * h];
+                this._stack = new int[w * h];
+            }
+            byte[] grey = this._grey;
             int[] row = new int[w];
             for (int y = 0; y < h; y++)
             {
@@ -247,8 +257,10 @@ namespace jp.nyatla.nyartoolkit.cs.detector
                     grey[y * w + x] = (byte)((((p >> 16) & 255) + ((p >> 8) & 255) + (p & 255)) / 3);
                 }
             }
-            bool[] seen = new bool[w * h];
-            int[] stack = new int[w * h];
+            bool[] seen = this._seen;
+            int[] stack = this._stack;
+            int[] next = new int[4];
+            Array.Clear(seen, 0, seen.Length);
             int[] row_min = new int[h], row_max = new int[h], col_min = new int[w], col_max = new int[w];
             bool found = false;
             this._confidence = 0;
@@ -268,7 +280,10 @@ namespace jp.nyatla.nyartoolkit.cs.detector
                     on_edge |= x == 0 || y == 0 || x == w - 1 || y == h - 1;
                     row_min[y] = Math.Min(row_min[y], x); row_max[y] = Math.Max(row_max[y], x);
                     col_min[x] = Math.Min(col_min[x], y); col_max[x] = Math.Max(col_max[x], y);
-                    int[] next = { x > 0 ? i - 1 : -1, x < w - 1 ? i + 1 : -1, i - w, i + w };
+                    next[0] = x > 0 ? i - 1 : -1;
+                    next[1] = x < w - 1 ? i + 1 : -1;
+                    next[2] = i - w;
+                    next[3] = i + w;
                     foreach (int n in next)
                     {
                         if (n >= 0 && n < w * h && !seen[n] && grey[n] < i_threshold)
