@@ -956,6 +956,18 @@ namespace SimpleLiteDirect3d
                 {
                     this._indexBuffer.Dispose();
                 }
+                if (this._vertexBufferT != null)
+                {
+                    this._vertexBufferT.Dispose();
+                }
+                if (this._indexBufferT != null)
+                {
+                    this._indexBufferT.Dispose();
+                }
+                if (this._vertexBufferM != null)
+                {
+                    this._vertexBufferM.Dispose();
+                }
                 if (this._textureC != null)
                 {
                     this._textureC.Dispose();
@@ -1079,11 +1091,11 @@ namespace SimpleLiteDirect3d
             RxMsg = SerialPort_for_ADC.ReadLine();
             // The reply is read as hexadecimal text, one digit per character, and each new digit
             // multiplies the total by 16. Six digits give 0 to 16,777,215; for example, "3567E0"
-            // gives 3,500,000. The first branch reads characters 1 to 6, the second reads
-            // characters 0 to 5.
+            // gives 3,500,000. When the first character is no hex digit (a sign or a space), the
+            // first branch reads characters 1 to 6; otherwise the second reads characters 0 to 5.
             string ReturnStr = RxMsg.Substring(0, 1);
 
-            if (string.IsNullOrEmpty(ReturnStr) == true)
+            if (ConvertAscii(ReturnStr) == -1)
             {
                 ReturnStr = RxMsg.Substring(1, 1); //'１バイトめの読み出し
                 ADcount = (int)ConvertAscii(ReturnStr);
@@ -1127,7 +1139,8 @@ namespace SimpleLiteDirect3d
         public int ConvertAscii(string c)
         {
             // -1 is returned for anything other than 0-9 and upper-case A-F, including lower-case
-            // hex digits and spaces. ADconvert adds that -1 into the total without a check.
+            // hex digits and spaces. ADconvert skips a first character that gives -1, and adds
+            // a -1 from any later character into the total without a check.
             int ret = -1;      
             switch (c)
             {

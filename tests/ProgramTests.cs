@@ -128,5 +128,17 @@ namespace SimpleLiteDirect3d.Tests
                 Stop(app);
             }
         }
+
+        [Fact]
+        public void ReadingLedByASignIsReadFromTheNextCharacter()
+        {
+            using (new Converter("+3567E0"))
+            {
+                SimpleLiteD3d app = StartWithMarker();
+                app.MainLoop();
+                Assert.Equal(190, Harness.Field(app, "ADcount"));
+                Stop(app);
+            }
+        }
     }
 }
