@@ -489,7 +489,7 @@ namespace SimpleLiteDirect3d
         //以下追加
         private SerialPort SerialPort_for_ADC = new SerialPort();
         private string RxMsg;
-        private float Temparature;
+        private float Temperature;
 
         /// <summary>
         /// Blocks the calling thread; the converter routines use it to give the device time before
@@ -637,10 +637,10 @@ namespace SimpleLiteDirect3d
 		    /* ビュー行列（ビュー行列を操作することはカメラを動かす（視点を動かす）） */
 		    Vector3 eye_pt = new Vector3(0f, 0f, 0f);      //カメラ位置
 		    Vector3 look_pt = new Vector3(0f, 0f, 1f);    //カメラの焦点
-		    Vector3 ihat_pt = new Vector3(0f, 1.0f, 0f);    //カメラの上方向
+		    Vector3 up_pt = new Vector3(0f, 1.0f, 0f);    //カメラの上方向
             // An eye at the origin looking along +Z with +Y up gives an identity view matrix, so
             // the marker transforms alone place models in camera space.
-            this._device.Transform.View = Matrix.LookAtLH(eye_pt, look_pt, ihat_pt);
+            this._device.Transform.View = Matrix.LookAtLH(eye_pt, look_pt, up_pt);
                
            /**************************************
             * No.1　銀色の棒状モデルを初期化
@@ -757,14 +757,14 @@ namespace SimpleLiteDirect3d
                     // scaled by 1.17 / 13589.545 (about 8.61e-5 kelvin per count) and then shifted
                     // to Celsius. A raw count of 3,500,000 gives 4,095,000 / 13589.545 = 301.34 K,
                     // which is 28.19 °C.
-                    Temparature = (1.17f * ADcount) / (13589.545f) - 273.15f;//変換式(1周期)
+                    Temperature = (1.17f * ADcount) / (13589.545f) - 273.15f;//変換式(1周期)
                     // ADcount changes meaning here. On entry it holds the raw count from
                     // ADconvert. Afterwards it holds a colour index, which the gauge, the picture
                     // choice and the following frames read. Each degree above -10 °C adds 5, so
                     // -10 °C gives 0 and about 41 °C reaches 255. For example, 28.19 °C gives
                     // (int)190.9 = 190, which falls in the green-to-yellow part of
                     // ColorLookupTable.
-                    ADcount = (int)((Temparature + 10) * 5);//持ってきた値－40で1mVのオフセット。５倍の倍率で50mVの温度ゲインが参考値として得られるが、データを見て倍率は調整すべき。
+                    ADcount = (int)((Temperature + 10) * 5);//持ってきた値－40で1mVのオフセット。５倍の倍率で50mVの温度ゲインが参考値として得られるが、データを見て倍率は調整すべき。
                     // Together with the next line, this keeps ADcount inside the 256 entries of
                     // ColorLookupTable. It also keeps image_choice at 10 or below, so _textureS is
                     // never indexed past its 11 entries.
