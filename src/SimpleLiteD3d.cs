@@ -505,9 +505,6 @@ namespace SimpleLiteDirect3d
         /// </summary>
         public void OnBuffer(CaptureDevice i_sender, double i_sample_time, IntPtr i_buffer, int i_buffer_len)
         {
-            int screen_width = i_sender.video_width;
-            int screen_height = i_sender.video_height;
-            int video_pitch = screen_width * (i_sender.video_bit_count / 8);
 
             NyARTransMatResult ar_trans_mat = this.__OnBuffer_nyar_transmat;
             bool is_marker_enable;
@@ -690,7 +687,7 @@ namespace SimpleLiteDirect3d
             // 頂点データのロード
             for (int i = 0; i < 4; i++)
 			{ 
-			    verticesT[i]=new CustomVertex.PositionTextured((float)(GaugeVertex[5*i  ]), (float)(GaugeVertex[5*i+1]), (float)(GaugeVertex[5*i+2]),(float)(GaugeVertex[5*i+3]), (float)(GaugeVertex[5*i+4]));
+			    verticesT[i]=new CustomVertex.PositionTextured(GaugeVertex[5*i  ], GaugeVertex[5*i+1], GaugeVertex[5*i+2],GaugeVertex[5*i+3], GaugeVertex[5*i+4]);
 		    }
 		    this._vertexBufferT.SetData(verticesT, 0, 0);
 
@@ -709,7 +706,7 @@ namespace SimpleLiteDirect3d
             // 頂点データのロード
             for (int i = 0; i < 4; i++)
 			{ 
-			    verticesM[i]=new CustomVertex.PositionTextured((float)(MikuGaugeVertex[5*i]), (float)(MikuGaugeVertex[5*i+1]), (float)(MikuGaugeVertex[5*i+2]),(float)(MikuGaugeVertex[5*i+3]), (float)(MikuGaugeVertex[5*i+4]));
+			    verticesM[i]=new CustomVertex.PositionTextured(MikuGaugeVertex[5*i], MikuGaugeVertex[5*i+1], MikuGaugeVertex[5*i+2],MikuGaugeVertex[5*i+3], MikuGaugeVertex[5*i+4]);
 		    }
 		    this._vertexBufferM.SetData(verticesM, 0, 0);
 
@@ -893,7 +890,7 @@ namespace SimpleLiteDirect3d
 
                     // After this offset, the 100×10 bar from GaugeVertex spans x -20 to 80 and y
                     // -35 to -25 in marker space. Its own z of 2 plus -5 puts it at z = -3.
-                    Matrix wp3 = Matrix.Translation((float)-(20), (float)-(35), (float)-(5));//ゲイジを移動する一番左に設定
+                    Matrix wp3 = Matrix.Translation(-20f, -35f, -5f);//ゲイジを移動する一番左に設定
                           
                     //行列の積による運動
                     wp3 *= this._trans_mat;
@@ -911,7 +908,7 @@ namespace SimpleLiteDirect3d
                     this._device.Indices = this._indexBufferT;
                     this._vertexBufferM.SetData(verticesM, 0, 0);
                     /* テクスチャ貼り付け */
-                    int image_choice = (int)((float)(ADcount) / 25.5f);//温度に合わせて絵を替える
+                    int image_choice = (int)(ADcount / 25.5f);//温度に合わせて絵を替える
                     // image_choice is ADcount / 25.5, truncated, giving 0 to 10, one per entry of
                     // Texture_FileName. 190 gives 7.45, which becomes 7 (T07.jpg); 255 gives
                     // exactly 10.
@@ -1015,7 +1012,7 @@ namespace SimpleLiteDirect3d
                 return false;
             }
             //E(エコーバックなし)
-            TxBuf[0] = (byte)69; TxBuf[1] = (byte)0x0D; TxBuf[2] = (byte)0x0A;
+            TxBuf[0] = 69; TxBuf[1] = 0x0D; TxBuf[2] = 0x0A;
             // Every command ends in CR LF. After each write the routine waits 50 ms and reads one
             // reply line, so each reply is consumed before the next command goes out. SerialPort's
             // default NewLine is LF, so a reply counts as complete only once LF arrives. ReadLine
@@ -1024,31 +1021,31 @@ namespace SimpleLiteDirect3d
             Sleep(50);
             RxMsg = SerialPort_for_ADC.ReadLine();
             //C08000A (5V単極)CODE
-            TxBuf[0] = (byte)67; TxBuf[1] = (byte)48; TxBuf[2] = (byte)56;
-            TxBuf[3] = (byte)48; TxBuf[4] = (byte)48; TxBuf[5] = (byte)48;
-            TxBuf[6] = (byte)65; TxBuf[7] = (byte)0x0D; TxBuf[8] = (byte)0x0A;
+            TxBuf[0] = 67; TxBuf[1] = 48; TxBuf[2] = 56;
+            TxBuf[3] = 48; TxBuf[4] = 48; TxBuf[5] = 48;
+            TxBuf[6] = 65; TxBuf[7] = 0x0D; TxBuf[8] = 0x0A;
             SerialPort_for_ADC.Write(TxBuf, 0, 9);
             Sleep(50);
             RxMsg = SerialPort_for_ADC.ReadLine();
             //C105086    
-            TxBuf[0] = (byte)67; TxBuf[1] = (byte)49; TxBuf[2] = (byte)48;
-            TxBuf[3] = (byte)53; TxBuf[4] = (byte)48; TxBuf[5] = (byte)56;
-            TxBuf[6] = (byte)54; TxBuf[7] = (byte)0x0D; TxBuf[8] = (byte)0x0A;
+            TxBuf[0] = 67; TxBuf[1] = 49; TxBuf[2] = 48;
+            TxBuf[3] = 53; TxBuf[4] = 48; TxBuf[5] = 56;
+            TxBuf[6] = 54; TxBuf[7] = 0x0D; TxBuf[8] = 0x0A;
             SerialPort_for_ADC.Write(TxBuf, 0, 9);
             Sleep(50);
             RxMsg = SerialPort_for_ADC.ReadLine();
             //C280A   
-            TxBuf[0] = (byte)67; TxBuf[1] = (byte)50; TxBuf[2] = (byte)56;
-            TxBuf[3] = (byte)48; TxBuf[4] = (byte)65; TxBuf[5] = (byte)0x0D;
-            TxBuf[6] = (byte)0x0A;
+            TxBuf[0] = 67; TxBuf[1] = 50; TxBuf[2] = 56;
+            TxBuf[3] = 48; TxBuf[4] = 65; TxBuf[5] = 0x0D;
+            TxBuf[6] = 0x0A;
             SerialPort_for_ADC.Write(TxBuf, 0, 7);
             Sleep(50);
             RxMsg = SerialPort_for_ADC.ReadLine();
             //C30800000 スタート
-            TxBuf[0] = (byte)67; TxBuf[1] = (byte)51; TxBuf[2] = (byte)48;
-            TxBuf[3] = (byte)56; TxBuf[4] = (byte)48; TxBuf[5] = (byte)48;
-            TxBuf[6] = (byte)48; TxBuf[7] = (byte)48; TxBuf[8] = (byte)48;
-            TxBuf[9] = (byte)0x0D; TxBuf[10] = (byte)0x0A;
+            TxBuf[0] = 67; TxBuf[1] = 51; TxBuf[2] = 48;
+            TxBuf[3] = 56; TxBuf[4] = 48; TxBuf[5] = 48;
+            TxBuf[6] = 48; TxBuf[7] = 48; TxBuf[8] = 48;
+            TxBuf[9] = 0x0D; TxBuf[10] = 0x0A;
             SerialPort_for_ADC.Write(TxBuf, 0, 11);
             Sleep(50);
             RxMsg = SerialPort_for_ADC.ReadLine();
@@ -1063,9 +1060,9 @@ namespace SimpleLiteDirect3d
         public void ADCTerminate()
         {
             //C08600A
-            TxBuf[0] = (byte)67; TxBuf[1] = (byte)48; TxBuf[2] = (byte)56;
-            TxBuf[3] = (byte)54; TxBuf[4] = (byte)48; TxBuf[5] = (byte)48;
-            TxBuf[6] = (byte)65; TxBuf[7] = (byte)0x0D; TxBuf[8] = (byte)0x0A;
+            TxBuf[0] = 67; TxBuf[1] = 48; TxBuf[2] = 56;
+            TxBuf[3] = 54; TxBuf[4] = 48; TxBuf[5] = 48;
+            TxBuf[6] = 65; TxBuf[7] = 0x0D; TxBuf[8] = 0x0A;
             // This requires the port opened by ADCInitialize.
             SerialPort_for_ADC.Write(TxBuf, 0, 9);
             Sleep(5);
@@ -1085,7 +1082,7 @@ namespace SimpleLiteDirect3d
             SerialPort_for_ADC.DiscardInBuffer();  //   'バッファクリア
             Sleep(10);
             //R
-            TxBuf[0] = (byte)82; TxBuf[1] = (byte)0x0D; TxBuf[2] = (byte)0x0A;
+            TxBuf[0] = 82; TxBuf[1] = 0x0D; TxBuf[2] = 0x0A;
             SerialPort_for_ADC.Write(TxBuf, 0, 3);
             Sleep(10);
             RxMsg = SerialPort_for_ADC.ReadLine();
@@ -1098,35 +1095,35 @@ namespace SimpleLiteDirect3d
             if (ConvertAscii(ReturnStr) == -1)
             {
                 ReturnStr = RxMsg.Substring(1, 1); //'１バイトめの読み出し
-                ADcount = (int)ConvertAscii(ReturnStr);
+                ADcount = ConvertAscii(ReturnStr);
                 ReturnStr = RxMsg.Substring(2, 1); //'2バイトめの読み出し
-                ADcount = (int)ADcount * 16 + ConvertAscii(ReturnStr);
+                ADcount = ADcount * 16 + ConvertAscii(ReturnStr);
                 ReturnStr = RxMsg.Substring(3, 1); //'3バイトめの読み出し
-                ADcount = (int)ADcount * 16 + ConvertAscii(ReturnStr);
+                ADcount = ADcount * 16 + ConvertAscii(ReturnStr);
                 ReturnStr = RxMsg.Substring(4, 1); //'4バイトめの読み出し
-                ADcount = (int)ADcount * 16 + ConvertAscii(ReturnStr);
+                ADcount = ADcount * 16 + ConvertAscii(ReturnStr);
                 ReturnStr = RxMsg.Substring(5, 1); //'5バイトめの読み出し
-                ADcount = (int)ADcount * 16 + ConvertAscii(ReturnStr);
+                ADcount = ADcount * 16 + ConvertAscii(ReturnStr);
                 ReturnStr = RxMsg.Substring(6, 1); //'6バイトめの読み出し
-                ADcount = (int)ADcount * 16 + ConvertAscii(ReturnStr);
+                ADcount = ADcount * 16 + ConvertAscii(ReturnStr);
 
             }
             else
             {
                 // If the reply has fewer characters than the highest position read, Substring
                 // throws ArgumentOutOfRangeException.
-                ADcount = (int)ConvertAscii(ReturnStr); //'0バイトめの読み出し
+                ADcount = ConvertAscii(ReturnStr); //'0バイトめの読み出し
 
                 ReturnStr = RxMsg.Substring(1, 1); //'1バイトめの読み出し
-                ADcount = (int)ADcount * 16 + ConvertAscii(ReturnStr);
+                ADcount = ADcount * 16 + ConvertAscii(ReturnStr);
                 ReturnStr = RxMsg.Substring(2, 1); //'2バイトめの読み出し
-                ADcount = (int)ADcount * 16 + ConvertAscii(ReturnStr);
+                ADcount = ADcount * 16 + ConvertAscii(ReturnStr);
                 ReturnStr = RxMsg.Substring(3, 1); //'3バイトめの読み出し
-                ADcount = (int)ADcount * 16 + ConvertAscii(ReturnStr);
+                ADcount = ADcount * 16 + ConvertAscii(ReturnStr);
                 ReturnStr = RxMsg.Substring(4, 1); //'4バイトめの読み出し
-                ADcount = (int)ADcount * 16 + ConvertAscii(ReturnStr);
+                ADcount = ADcount * 16 + ConvertAscii(ReturnStr);
                 ReturnStr = RxMsg.Substring(5, 1); //'5バイトめの読み出し
-                ADcount = (int)ADcount * 16 + ConvertAscii(ReturnStr);
+                ADcount = ADcount * 16 + ConvertAscii(ReturnStr);
 
             }
         }
