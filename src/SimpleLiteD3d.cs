@@ -416,12 +416,12 @@ namespace SimpleLiteDirect3d
         private static CustomVertex.PositionTextured[] verticesT = new CustomVertex.PositionTextured[4];
         private static CustomVertex.PositionTextured[] verticesM = new CustomVertex.PositionTextured[4];
         /* ARToolKit対応 */
-        private static Matrix[] FIFO_mat = new Matrix[50];
+        private static Matrix[] FIFO_mat = new Matrix[nSample];
         /// <summary>
         /// FIFO_mat and FIFO_color form one ring of 50, and the same slot in both arrays belongs to
-        /// one reading. MainLoop repeats the size 50 as a literal.
+        /// one reading. MainLoop walks it with the same nSample.
         /// </summary>
-        private static int[] FIFO_color = new int[50];
+        private static int[] FIFO_color = new int[nSample];
         private short wp = 0;
         private short rp = 0;
         
@@ -783,7 +783,7 @@ namespace SimpleLiteDirect3d
                         // always holds the last 50 accepted readings.
                         rp = wp;//読察場所を書き込み場所に合わせる
                         wp++;
-                        if (wp == 50) wp = 0;//決められた量だけ描いたら頭に戻る
+                        if (wp == nSample) wp = 0;//決められた量だけ描いたら頭に戻る
                     }
 
                 }
@@ -840,7 +840,7 @@ namespace SimpleLiteDirect3d
                     this._device.RenderState.CullMode = Cull.Clockwise;
                     this._device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, nVertex, 0, nTriangle);
                     //残像を描く
-                    for (int i = 0; i < 50; i++)
+                    for (int i = 0; i < nSample; i++)
                     { 
                         //set(残像用の行列と色と）
                         MyMaterial.Diffuse = Color.FromArgb(FIFO_color[rp]);
@@ -857,11 +857,10 @@ namespace SimpleLiteDirect3d
                         this._device.RenderState.CullMode = Cull.Clockwise;
                         this._device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, nVertex, 0, nTriangle);
 
-                        // The loop runs exactly 50 times over a ring of 50. rp therefore walks
+                        // The loop runs nSample times over a ring of nSample. rp therefore walks
                         // back from the newest entry through every stored one and ends where it
                         // began, so the next frame's side rod again takes the newest colour.
-                        // Changing either count breaks this.
-                        if (rp == 0) rp = 49;//ゼロになったら末尾に戻る
+                        if (rp == 0) rp = nSample - 1;//ゼロになったら末尾に戻る
                         else rp--;
                     }
                     //ここまでで棒状モデルは終了
