@@ -93,7 +93,8 @@ namespace SimpleLiteDirect3d.Tests
 
         public void Dispose()
         {
-            if (!this._process.HasExited) this._process.Kill();
+            // socat ends by itself once the program closes the port; killing it while it ends fails
+            if (!this._process.WaitForExit(1000)) this._process.Kill();
         }
     }
 }
